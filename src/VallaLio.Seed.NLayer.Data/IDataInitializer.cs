@@ -1,0 +1,7 @@
+namespace VallaLio.Seed.NLayer.Data
+{
+    public interface IDataInitializer
+    {
+        void Configure();
+    }
+}
