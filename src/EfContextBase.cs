@@ -101,8 +101,8 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
         }        
 
         /// <summary>
-        /// SqlQuery is lazy, so the query runs when the result is enumerated. That happens after
-        /// finally has already restored the previous timeout.
+        /// SqlQuery is lazy, so the query is run inside try, while the given timeout is in force,
+        /// before finally restores the previous timeout.
         /// </summary>
         public IEnumerable<TEntity> ExecuteQueryWithTimeout<TEntity>(string sqlQuery, int commandTimeout, params object[] parameters)
         {
@@ -110,7 +110,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
             try
             {
                 Database.CommandTimeout = commandTimeout;
-                return Database.SqlQuery<TEntity>(sqlQuery, parameters);
+                return Database.SqlQuery<TEntity>(sqlQuery, parameters).ToList();
             }
             finally
             {

@@ -131,32 +131,32 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
         }
 
         /// <summary>
-        /// On an empty set, Sum over the non-nullable types generally throws, because the SQL SUM
-        /// returns NULL. Min, Max and Average behave the same way.
+        /// On an empty set the SQL SUM returns NULL, so DefaultIfEmpty makes the sum of no rows 0.
+        /// Min, Max and Average throw on an empty set.
         /// </summary>
         public int Sum(Expression<Func<TEntity, int>> selector)
         {
-            return GetSet().Sum(selector);
+            return GetSet().Select(selector).DefaultIfEmpty().Sum();
         }
 
         public decimal Sum(Expression<Func<TEntity, decimal>> selector)
         {
-            return GetSet().Sum(selector);
+            return GetSet().Select(selector).DefaultIfEmpty().Sum();
         }
 
         public double Sum(Expression<Func<TEntity, double>> selector)
         {
-            return GetSet().Sum(selector);
+            return GetSet().Select(selector).DefaultIfEmpty().Sum();
         }
 
         public long Sum(Expression<Func<TEntity, long>> selector)
         {
-            return GetSet().Sum(selector);
+            return GetSet().Select(selector).DefaultIfEmpty().Sum();
         }
 
         public float Sum(Expression<Func<TEntity, float>> selector)
         {
-            return GetSet().Sum(selector);
+            return GetSet().Select(selector).DefaultIfEmpty().Sum();
         }
 
         public TResult Min<TResult>(Expression<Func<TEntity, TResult>> selector)

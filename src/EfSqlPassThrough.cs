@@ -14,12 +14,12 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
 
 
         /// <summary>
-        /// The arguments are not passed to LoadSql. They are used only as query parameters when the
-        /// SQL is executed.
+        /// The arguments are passed to LoadSql, and are used as query parameters when the SQL is
+        /// executed.
         /// </summary>
         public virtual string Sql(params object[] sqlArgs)
         {
-            return LoadSql();
+            return LoadSql(sqlArgs);
         }
 
         public IEnumerable<TEntity> ExecuteWithTimeout<TEntity>(IDataContext context, int commandTimeout, params object[] parameters)

@@ -26,8 +26,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
 
         protected override string LoadSql(params object[] loadArgs)
         {
-            // CodeBase is a URI, so the directory name may still carry a "file:" prefix.
-            var contentDataSqlPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            var contentDataSqlPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             var contentDataSqlFileName = GetType().Name + "-sql.xml";
 
             // Positional arguments: 0 is the path, 1 is the file name, 2 is the custom key. A null
@@ -42,8 +41,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
             if (loadArgs.Length > 2)
                 customKey = (string)loadArgs[2];
 
-            // The path is joined with a backslash, which assumes Windows paths.
-            var contentDataSql = string.Format("{0}\\{1}",contentDataSqlPath,contentDataSqlFileName);
+            var contentDataSql = Path.Combine(contentDataSqlPath, contentDataSqlFileName);
             var xdoc = XDocument.Load(contentDataSql);
             XElement rootSqlTemplate;
             // With no key, the first Root/SqlTemplate element is used. With a key, the first
