@@ -151,8 +151,9 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
                         conflict = true;
                         // Copying the current database values into the original values makes the
                         // next SaveChanges overwrite the row, so this context's values win the
-                        // conflict.
-                        ex.Entries.ToList().ForEach(entry => entry.OriginalValues.SetValues(entry.GetDatabaseValues()));
+                        // conflict. A row that is gone has no database values, and its conflict
+                        // ends the save as a failure.
+                        ex.Entries.ToList().ForEach(entry => entry.OriginalValues.SetValues(entry.GetDatabaseValues() ?? throw ex));
                     }
                 } while (conflict);                
             }

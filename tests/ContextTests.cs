@@ -68,6 +68,12 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework.Tests
                 var row = context.ExecuteQuery<Customer>("SELECT * FROM Customers").Single();
                 Assert.Equal("Ann", row.Name);
                 Assert.Equal(2, row.Balance);
+
+                context.ExecuteCommand("DELETE FROM Customers");
+                ann.Balance = 3;
+                var error = Assert.Throws<BusinessRulesException>(() => context.ApplyChanges(true));
+                Assert.IsType<DbUpdateConcurrencyException>(error.InnerException);
+                Assert.Equal(EntityState.Detached, context.Entry(ann).State);
             }
         }
 
