@@ -66,8 +66,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
                 return value;
             
             Detach(value);
-            var valuetReload = Set<TEntity>().Find(value.Key);
-            value = valuetReload;
+            value = Set<TEntity>().Find(value.Key);
 
             return value;
         }
