@@ -95,8 +95,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
         public int ExecuteCommandWithTimeout<TSqlPassThrough>(int commandTimeout, params object[] parameters)
             where TSqlPassThrough : ISqlPassThrough, new()
         {
-            var tSqlPassThrough = new TSqlPassThrough();
-            return ExecuteCommandWithTimeout(tSqlPassThrough.Sql(parameters), commandTimeout, parameters);
+            return ExecuteCommandWithTimeout(new TSqlPassThrough().Sql(parameters), commandTimeout, parameters);
         }        
 
         /// <summary>
@@ -125,8 +124,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
         public IEnumerable<TEntity> ExecuteQueryWithTimeout<TEntity, TSqlPassThrough>(int commandTimeout, params object[] parameters)
             where TSqlPassThrough : ISqlPassThrough, new()
         {
-            var tsqlpass = new TSqlPassThrough();
-            return ExecuteQueryWithTimeout<TEntity>(tsqlpass.Sql(parameters), commandTimeout, parameters);
+            return ExecuteQueryWithTimeout<TEntity>(new TSqlPassThrough().Sql(parameters), commandTimeout, parameters);
         }
 
         /// <summary>
@@ -221,8 +219,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
         }
         public IEnumerable<TEntity> ExecuteQuery<TEntity, TSqlPassThrough>(params object[] parameters) where TSqlPassThrough : ISqlPassThrough, new()
         {
-            var tsqlpass = new TSqlPassThrough();
-            return Database.SqlQuery<TEntity>(tsqlpass.Sql(parameters), parameters);
+            return Database.SqlQuery<TEntity>(new TSqlPassThrough().Sql(parameters), parameters);
         }
         public int ExecuteCommand(string sqlCommand, params object[] parameters)
         {
@@ -234,8 +231,7 @@ namespace VallaLio.Seed.NLayer.Data.EntityFramework
         }
         public int ExecuteCommand<TSqlPassThrough>(params object[] parameters) where TSqlPassThrough : ISqlPassThrough, new()
         {
-            var tsqlpass = new TSqlPassThrough();
-            return Database.ExecuteSqlCommand(tsqlpass.Sql(parameters), parameters);
+            return Database.ExecuteSqlCommand(new TSqlPassThrough().Sql(parameters), parameters);
         }
     }
 }
