@@ -6,8 +6,6 @@ using System.Data.Entity.Infrastructure;
 using System.Globalization;
 using System.Linq;
 using VallaLio.Seed.Helper;
-using VallaLio.Seed.NLayer.Data.EntityFramework.Resources;
-using VallaLio.Seed.NLayer.Data.Ordering;
 using VallaLio.Seed.NLayer.Domain;
 using VallaLio.Seed.NLayer.ExceptionHandling;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Linq.Expressions;
 using VallaLio.Seed.NLayer.Data.EntityFramework.Resources;

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Data.Entity;
-using System.Data.Entity.Infrastructure;
-using System.Xml.XPath;
 
 namespace VallaLio.Seed.NLayer.Data.EntityFramework
 {
